@@ -5,6 +5,7 @@ using System.Net.Sockets;
 using System.Threading;
 using SYRIVO.Network;
 using SYRIVO.Network.ProBase;
+using SocketLibs;
 
 namespace SYRIVO.CSBase
 {
@@ -123,6 +124,7 @@ namespace SYRIVO.CSBase
             List<byte> netCacheBytes = new List<byte>();
             int nEvent = -1;
             var readStream = m_client.GetStream();
+            var remote = new TcpSocket(m_client.Client);
 
             try
             {
@@ -153,6 +155,7 @@ namespace SYRIVO.CSBase
                         {
                             if (nEvent <= netCacheBytes.Count)
                             {
+                                m_protocolReceived.OnProtocolReceived(remote, netCacheBytes.GetRange(0, nEvent).ToArray());
                                 netCacheBytes.RemoveRange(0, nEvent);
                                 nEvent = -1;
                             }

@@ -35,6 +35,7 @@ namespace SYRIVO.Network
 		public event Action<TcpSocket, SYRIVO.Network.Protocols.C2B_ReConnect> OnC2B_ReConnectReceived;
 		public event Action<TcpSocket, SYRIVO.Network.Protocols.LoadGameData> OnLoadGameDataReceived;
 		public event Action<TcpSocket, SYRIVO.Network.Protocols.DB_STAGE_DATA> OnDB_STAGE_DATAReceived;
+		public event Action<TcpSocket, SYRIVO.Network.Protocols.LandData> OnLandDataReceived;
 		public event Action<TcpSocket, SYRIVO.Network.Protocols.CharacterData> OnCharacterDataReceived;
 		/// <summary>
 		/// Message is a 4-byte ID followed by the JSON body that ProtocolBase.Pack produces.
@@ -94,7 +95,7 @@ namespace SYRIVO.Network
 				OnC2M_LoginReceived?.Invoke(Remote, protocol as SYRIVO.Network.Protocols.C2M_Login);
 				return;
 			}
-			if(protocolID == 2145208499)
+			if(protocolID == 2589619964)
 			{
 				OnM2C_LoginReceived?.Invoke(Remote, protocol as SYRIVO.Network.Protocols.M2C_Login);
 				return;
@@ -129,7 +130,7 @@ namespace SYRIVO.Network
 				OnM2B_LoginSuccessReceived?.Invoke(Remote, protocol as SYRIVO.Network.Protocols.M2B_LoginSuccess);
 				return;
 			}
-			if(protocolID == 3829653879)
+			if(protocolID == 2070659153)
 			{
 				OnM2B_DisconnectClientReceived?.Invoke(Remote, protocol as SYRIVO.Network.Protocols.M2B_DisconnectClient);
 				return;
@@ -139,7 +140,7 @@ namespace SYRIVO.Network
 				OnB2C_DisconnectClientReceived?.Invoke(Remote, protocol as SYRIVO.Network.Protocols.B2C_DisconnectClient);
 				return;
 			}
-			if(protocolID == 1548672803)
+			if(protocolID == 3072256861)
 			{
 				OnLoginDataReceived?.Invoke(Remote, protocol as SYRIVO.Network.Protocols.LoginData);
 				return;
@@ -154,7 +155,7 @@ namespace SYRIVO.Network
 				OnReportScoreReceived?.Invoke(Remote, protocol as SYRIVO.Network.Protocols.ReportScore);
 				return;
 			}
-			if(protocolID == 4139594163)
+			if(protocolID == 1682406262)
 			{
 				OnDB_ACCOUNT_DATAReceived?.Invoke(Remote, protocol as SYRIVO.Network.Protocols.DB_ACCOUNT_DATA);
 				return;
@@ -179,7 +180,12 @@ namespace SYRIVO.Network
 				OnDB_STAGE_DATAReceived?.Invoke(Remote, protocol as SYRIVO.Network.Protocols.DB_STAGE_DATA);
 				return;
 			}
-			if(protocolID == 352200967)
+			if(protocolID == 2067513527)
+			{
+				OnLandDataReceived?.Invoke(Remote, protocol as SYRIVO.Network.Protocols.LandData);
+				return;
+			}
+			if(protocolID == 3763741239)
 			{
 				OnCharacterDataReceived?.Invoke(Remote, protocol as SYRIVO.Network.Protocols.CharacterData);
 				return;

@@ -175,9 +175,8 @@ namespace SYRIVO.Network.ProBase
 
         List<byte> PackDatas()
         {
-            // ASCII encoding, matching DeSerializeJsonData. Characters outside ASCII in strings
-            // become '?' and do not round-trip.
-            return Encoding.ASCII.GetBytes(JsonConvert.SerializeObject(this)).ToList();
+            // UTF-8 encoding, matching DeSerializeJsonData, so text outside ASCII round-trips.
+            return Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(this)).ToList();
         }
 
         public virtual Byte[] GetHashID()
@@ -232,7 +231,7 @@ namespace SYRIVO.Network.ProBase
 
         public static T DeSerializeJsonData<T>(Byte[] aData)
         {
-            return JsonConvert.DeserializeObject<T>(Encoding.ASCII.GetString(aData));
+            return JsonConvert.DeserializeObject<T>(Encoding.UTF8.GetString(aData));
         }
 
         public static T DeSerializeData<T>(Byte[] aData)
@@ -249,6 +248,7 @@ namespace SYRIVO.Network.ProBase
 
         public static void Log(object obj)
         {
+            Console.WriteLine(obj);
         }
 
         sealed class SimpleTypeBinder : SerializationBinder

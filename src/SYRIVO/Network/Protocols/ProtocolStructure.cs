@@ -225,10 +225,6 @@ namespace SYRIVO.Network.Protocols
 		public uint Key => Xid;
 	}
 	
-	/// <summary>
-	/// Has no entry in ProtocolID or ProtocolReceived, so if it is received on its own it is
-	/// dropped.
-	/// </summary>
 	public class LandData : ProtocolBase<LandData>, IGameDataCol<uint>
 	{
 		public uint LandID;
