@@ -50,6 +50,15 @@ public class CommunicationTests
 
         client.Close();
         Assert.True(reader.Join(5000));
+
+        // A message whose peer has already closed is still handed on.
+        (client, server) = Connect();
+        new CommunicationBase(client, new ProtocolReceived()).Send(new C2M_Login { Account = "bob" });
+        client.Close();
+        Assert.True(server.Client.Poll(5000000, SelectMode.SelectRead));
+        Assert.True(Receive(server, received).Join(5000));
+        Assert.True(got.TryTake(out var last));
+        Assert.Equal("bob", Assert.IsType<C2M_Login>(last).Account);
     }
 
     [Fact]
@@ -77,5 +86,14 @@ public class CommunicationTests
         Assert.Equal(1, disconnects);
         client.Close();
         Assert.Equal(0, server.Client.Receive(new byte[1]));
+
+        // Once ReceiveMsg has closed the lost connection, Send still tells of it.
+        (client, server) = Connect();
+        var receiver = new CommunicationBase(server, new ProtocolReceived());
+        receiver.m_DisConnectEvent += () => disconnects++;
+        client.Close();
+        receiver.ReceiveMsg();
+        receiver.Send(new Ping());
+        Assert.Equal(2, disconnects);
     }
 }

@@ -49,7 +49,7 @@ namespace SYRIVO.CSBase
 
         public bool Ping()
         {
-            bool isDead = false;
+            bool isDead = !m_client.Connected;
             try
             {
                 if (m_client.Connected && m_client.Client.Poll(10, SelectMode.SelectRead))
@@ -128,7 +128,7 @@ namespace SYRIVO.CSBase
 
             try
             {
-                while (!Ping())
+                while (!Ping() || readStream.CanRead && netCacheBytes.Count >= (nEvent < 0 ? 4 : nEvent))
                 {
                     if (readStream.CanRead)
                     {
