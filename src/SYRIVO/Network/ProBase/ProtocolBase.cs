@@ -163,7 +163,7 @@ namespace SYRIVO.Network.ProBase
                 else if (item.FieldType.IsSubclassOf(typeof(ProtocolBase)))
                 {
                     ProtocolBase ret = UnpackProtocolBase(item.FieldType, data);
-                    item.SetValue(this, Convert.ChangeType(ret, item.FieldType));
+                    item.SetValue(this, ret);
                 }
                 else
                 {
@@ -203,7 +203,7 @@ namespace SYRIVO.Network.ProBase
         public static object ChangeArrayType(Array a, Type t)
         {
             var mi = g_ChangeArrayType.MakeGenericMethod(t);
-            return (object) mi.Invoke(null, new object[] {a});
+            return mi.Invoke(null, new object[] {a});
         }
 
         public static T[] ChangeArrayTypeGeneric<T>(Array a)
@@ -226,7 +226,7 @@ namespace SYRIVO.Network.ProBase
         public static object ChangeDeSerializeType(List<byte> aData, Type t)
         {
             var mi = g_DeSerializeType.MakeGenericMethod(t);
-            return (object) mi.Invoke(null, new object[] {aData.ToArray()});
+            return mi.Invoke(null, new object[] {aData.ToArray()});
         }
 
         public static T DeSerializeJsonData<T>(Byte[] aData)
