@@ -42,10 +42,9 @@ namespace SYRIVO.Network
 		/// </summary>
 		public virtual void OnProtocolReceived(TcpSocket Remote, byte[] Message)
         {
-            uint protocolID = 0;
             // BitConverter reads in machine byte order, matching the BitConverter.GetBytes call
             // that Pack uses. A message shorter than 4 bytes throws here, before any check runs.
-            protocolID = BitConverter.ToUInt32(Message.Take(4).ToArray(), 0);
+            uint protocolID = BitConverter.ToUInt32(Message.Take(4).ToArray(), 0);
             // Only the body is handed on, so UnPack never sees the ID bytes.
             Message = Message.Skip(4).ToArray();
             // An unknown ID gives a null type. UnPack then returns null and the method exits below
