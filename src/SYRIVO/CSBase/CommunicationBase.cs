@@ -122,13 +122,13 @@ namespace SYRIVO.CSBase
             byte[] bytes = new byte[m_client.ReceiveBufferSize];
             int count = 0;
             List<byte> netCacheBytes = new List<byte>();
-            int nEvent = -1;
+            int nFrameLength = -1;
             var readStream = m_client.GetStream();
             var remote = new TcpSocket(m_client.Client);
 
             try
             {
-                while (!Ping() || readStream.CanRead && netCacheBytes.Count >= (nEvent < 0 ? 4 : nEvent))
+                while (!Ping() || readStream.CanRead && netCacheBytes.Count >= (nFrameLength < 0 ? 4 : nFrameLength))
                 {
                     if (readStream.CanRead)
                     {
@@ -138,31 +138,31 @@ namespace SYRIVO.CSBase
                             netCacheBytes.AddRange(bytes.Take(count));
                         }
 
-                        if (nEvent < 0)
+                        if (nFrameLength < 0)
                         {
                             if (netCacheBytes.Count >= 4)
                             {
-                                nEvent = BitConverter.ToInt32(netCacheBytes.GetRange(0, 4).ToArray(), 0);
+                                nFrameLength = BitConverter.ToInt32(netCacheBytes.GetRange(0, 4).ToArray(), 0);
                                 netCacheBytes.RemoveRange(0, 4);
-                                if (nEvent < 4)
+                                if (nFrameLength < 4)
                                 {
-                                    ProtocolBase.Log("nEvent : " + nEvent);
+                                    ProtocolBase.Log("nFrameLength : " + nFrameLength);
                                     break;
                                 }
                             }
                         }
-                        else if (nEvent >= 4)
+                        else if (nFrameLength >= 4)
                         {
-                            if (nEvent <= netCacheBytes.Count)
+                            if (nFrameLength <= netCacheBytes.Count)
                             {
-                                m_protocolReceived.OnProtocolReceived(remote, netCacheBytes.GetRange(0, nEvent).ToArray());
-                                netCacheBytes.RemoveRange(0, nEvent);
-                                nEvent = -1;
+                                m_protocolReceived.OnProtocolReceived(remote, netCacheBytes.GetRange(0, nFrameLength).ToArray());
+                                netCacheBytes.RemoveRange(0, nFrameLength);
+                                nFrameLength = -1;
                             }
                         }
                         else
                         {
-                            ProtocolBase.Log("nEvent : " + nEvent);
+                            ProtocolBase.Log("nFrameLength : " + nFrameLength);
                             break;
                         }
                     }
