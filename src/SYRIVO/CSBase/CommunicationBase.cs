@@ -80,7 +80,7 @@ namespace SYRIVO.CSBase
                     return;
                 }
 
-                byte[] message = new byte[0];
+                byte[] message;
 
                 try
                 {

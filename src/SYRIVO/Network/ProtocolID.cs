@@ -52,7 +52,7 @@ namespace SYRIVO.Network
         /// </summary>
         public static Type GetType(uint uKey)
         {
-            Type t = null;
+            Type t;
             ProtocolIDs.TryGetValue(uKey, out t);
             return t;
         }
